@@ -1,5 +1,4 @@
 using Bentley.Interop.MicroStationDGN;
-using Bentley.MicroStation.WPF;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -8,6 +8,9 @@ using System.Linq;
 using System.Windows;
 using Bentley.ECObjects.Instance;
 
+using Element = Bentley.Interop.MicroStationDGN.Element;
+using DgnElement = Bentley.DgnPlatformNET.Elements.Element;
+
 namespace PlaceBlockGroup
 {
     /// <summary>
@@ -45,7 +48,7 @@ namespace PlaceBlockGroup
             // element not found there returns false.
             long id = element.ID64;
             ElementId eid = new ElementId(ref id);
-            Element itlElement = Program.ActiveDgnModel.FindElementById(eid);
+            DgnElement itlElement = Program.ActiveDgnModel.FindElementById(eid);
             if (itlElement == null) { return false; }
 
             CustomItemHost itlHost = new CustomItemHost(itlElement);
@@ -191,7 +194,7 @@ namespace PlaceBlockGroup
             {
                 long id = element.ID64;
                 ElementId eid = new ElementId(ref id);
-                Element itlElement = Program.ActiveDgnModel.FindElementById(eid);
+                DgnElement itlElement = Program.ActiveDgnModel.FindElementById(eid);
 
                 string payItemNumber = PayItem.attributes.Id;
                 //need to get it from AecDb to check for nullvalue

@@ -818,7 +818,7 @@ namespace PlaceBlockGroup {
             if (pidgw == null) {
                 return;   //user cancelled.
             }
-            foreach (var block in pidgw.BlockCollection) {
+            foreach (Block block in pidgw.BlockCollection) {
                 upstreamBlockCollection.Add(block);
             }
             Properties.Settings.Default.userUpstreamCell = pidgw.SelectedBlock.Name;
@@ -852,7 +852,7 @@ namespace PlaceBlockGroup {
             if (pidgw == null) {
                 return;   //user cancelled.
             }
-            foreach (var block in pidgw.BlockCollection) {
+            foreach (Block block in pidgw.BlockCollection) {
                 centerBlockCollection.Add(block);
             }
             Properties.Settings.Default.userCenterCell = pidgw.SelectedBlock.Name;
@@ -890,7 +890,7 @@ namespace PlaceBlockGroup {
             if (pidgw == null) {
                 return;   //user cancelled.
             }
-            foreach (var block in pidgw.BlockCollection) {
+            foreach (Block block in pidgw.BlockCollection) {
                 downstreamBlockCollection.Add(block);
             }
             Properties.Settings.Default.userDownstreamCell = pidgw.SelectedBlock.Name;
