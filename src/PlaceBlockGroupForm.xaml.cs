@@ -403,7 +403,7 @@ namespace PlaceBlockGroup {
             }
             justificationCellItems.Add("Center " + cell);
             if ((bool)CheckBoxEnableDownstreamCell.IsChecked) {
-                justificationCellItems.Add("Downstream  " + cell);
+                justificationCellItems.Add("Downstream " + cell);
             }
 
             // A saved choice is kept only if it is still offered. A saved Upstream Cell falls back
@@ -1126,8 +1126,8 @@ namespace PlaceBlockGroup {
         }
 
         private void AngleType_LostFocus(object sender, RoutedEventArgs e) {
-            // AngleType holds a single Absolute item. The angle box is enabled only when that
-            // exact text is shown.
+            // The angle box is enabled only when the Absolute item is shown, the one angle type
+            // that uses it.
             if (AngleType.Text == "Absolute") {
                 TextBoxAngle.IsEnabled = true;
             } else {
