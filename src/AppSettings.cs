@@ -22,8 +22,8 @@ namespace PlaceBlockGroup
 		#region Conduit Info
 		public AppSettings() { }
 
-		public double PayItemDialogWidth { get; set; }
-		public double PayItemDialogHeight { get; set; }
+		public double PayItemDialogWidth { get; set; } = 400;
+		public double PayItemDialogHeight { get; set; } = 500;
 		public double PayItemDialogLocation { get; set; }
 
 		#endregion

@@ -65,7 +65,8 @@ namespace PlaceBlockGroup.Tests
             List<Element> cells = Host.Elements().Skip(1).ToList();
             Assert.Equal("0.0,5.0 25.0,5.0 50.0,5.0 75.0,5.0 100.0,5.0", Origins(cells.Select(Host.State)));
             Assert.All(cells, c => Assert.Equal("ARROW", Host.State(c).CellName));
-            Assert.Single(cells.Select(c => Host.State(c).GraphicGroup).Distinct().Where(g => g != 0));
+            Assert.Single(cells.Select(c => Host.State(c).GraphicGroup).Distinct());
+            Assert.NotEqual(0, Host.State(cells[0]).GraphicGroup);
             Assert.All(cells, c =>
             {
                 Assert.Equal("0711 11 160", Host.ItemValue(c, "PavementMarkings", "PCGIT", "PayItemNumber"));
