@@ -246,9 +246,9 @@ namespace HostStandIn
 
     internal sealed class Criteria : LocateCriteria
     {
-        /// <summary>Null allows every type.</summary>
+        /// <summary>Null allows every type, as a new criteria does until ExcludeAllTypes.</summary>
         private HashSet<MsdElementType> types;
-        public void IncludeType(MsdElementType type) => (types = types ?? new HashSet<MsdElementType>()).Add(type);
+        public void IncludeType(MsdElementType type) => types?.Add(type);
         public void ExcludeAllTypes() => types = new HashSet<MsdElementType>();
         internal bool Allows(MsdElementType type) => types == null || types.Contains(type);
     }
