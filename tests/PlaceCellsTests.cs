@@ -49,6 +49,7 @@ namespace PlaceBlockGroup.Tests
         [Fact]
         public void PlacesGroupedTaggedCellsAlongTheLineOnTheCursorSide()
         {
+            settings.userAngle = 30;
             Element line = Host.Add(Line());
             Program.microstation.CommandState.StartLocate(new PlaceCellsAtCursor());
             FieldSetters.CellContainsEnterDataField(new Block { LibraryFilePath = Data("cells.xml"), Name = "ARROW" });
@@ -65,6 +66,7 @@ namespace PlaceBlockGroup.Tests
             List<Element> cells = Host.Elements().Skip(1).ToList();
             Assert.Equal("0.0,5.0 25.0,5.0 50.0,5.0 75.0,5.0 100.0,5.0", Origins(cells.Select(Host.State)));
             Assert.All(cells, c => Assert.Equal("ARROW", Host.State(c).CellName));
+            Assert.All(cells, c => Assert.Equal(30, Host.State(c).Angle * 180 / Math.PI, 6));
             Assert.Single(cells.Select(c => Host.State(c).GraphicGroup).Distinct());
             Assert.NotEqual(0, Host.State(cells[0]).GraphicGroup);
             Assert.All(cells, c =>
