@@ -15,8 +15,9 @@ namespace PlaceBlockGroup
     public static class ElementInfoToGUI
     {
         /// <summary>
-        /// Looks the element up in the active model and then in each attachment, first match wins;
-        /// if nothing is found or the alignment name is blank, the ID shown earlier stays.
+        /// Looks an element of the active model up there, any other in each attachment, first
+        /// match wins; if nothing is found or the alignment name is blank, the ID shown earlier
+        /// stays.
         /// </summary>
         static void DisplayAlignmentName(Element e)
         {
@@ -24,7 +25,7 @@ namespace PlaceBlockGroup
 
             ElementId elementId = new ElementId(ref id);
 
-            Bentley.DgnPlatformNET.Elements.Element target = Program.ActiveDgnModel.FindElementById(elementId);
+            Bentley.DgnPlatformNET.Elements.Element target = e.ModelReference.IsActive ? Program.ActiveDgnModel.FindElementById(elementId) : null;
 
             if (target == null) // Check for element in attachment
             {

@@ -28,8 +28,9 @@ namespace PlaceBlockGroup
             {
                 long id64 = element.ID64;
                 var eid = new ElementId(ref id64);
-                var xx = Program.ActiveDgnModel.FindElementById(eid);
-                // check any attachments if the element from the active model cant be found
+                // IDs are only unique within one model, so the active model is searched only for
+                // an element picked in it; any other is looked up in the attachments.
+                var xx = element.ModelReference.IsActive ? Program.ActiveDgnModel.FindElementById(eid) : null;
                 if (xx == null)
                 {
                     foreach (var attachment in

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Bentley.DgnPlatformNET;
 using Bentley.Interop.MicroStationDGN;
 
 namespace HostStandIn
@@ -11,7 +12,7 @@ namespace HostStandIn
     internal sealed class AppImpl : Application
     {
         public MessageCenter MessageCenter { get; } = new Messages();
-        public ModelReference ActiveModelReference { get; } = new ActiveModel();
+        public ModelReference ActiveModelReference { get; } = new ModelRef();
         public DesignFile ActiveDesignFile { get; } = new ActiveFile();
         public ActiveSettings ActiveSettings { get; } = new Active();
         public CommandState CommandState => Host.Commands;
@@ -110,11 +111,16 @@ namespace HostStandIn
                 Host.Messages.Add(priority.ToString().Replace("msdMessageCenterPriority", string.Empty) + ": " + message);
         }
 
-        private sealed class ActiveModel : ModelReference
+        /// <summary>A model of the session; without one, whichever model is active.</summary>
+        internal sealed class ModelRef : ModelReference
         {
-            public void AddElement(Element element) => Host.ActiveModel.Add((ElementBase)element);
-            public string Name => Host.ActiveModel.GetModelInfo().Name;
-            public string DefaultLogicalName => Host.ActiveModel.GetModelInfo().DefaultRefLogical;
+            private readonly DgnModel model;
+            internal ModelRef(DgnModel model = null) { this.model = model; }
+            private DgnModel Model => model ?? Host.ActiveModel;
+            public void AddElement(Element element) => Model.Add((ElementBase)element);
+            public string Name => Model.GetModelInfo().Name;
+            public string DefaultLogicalName => Model.GetModelInfo().DefaultRefLogical;
+            public bool IsActive => Model == Host.ActiveModel;
             public bool AnyElementsSelected => Host.Selection.Count > 0;
             public ElementEnumerator GetSelectedElements() => new ElementList(Host.Selection);
         }

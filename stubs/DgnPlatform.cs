@@ -18,6 +18,8 @@ namespace Bentley.DgnPlatformNET
         internal readonly Dictionary<string, ItemTypeLibrary> Libraries = new Dictionary<string, ItemTypeLibrary>();
         internal readonly List<DgnModel> Models = new List<DgnModel>();
         internal int GraphicGroups;
+        /// <summary>Element ids are unique within one file only.</summary>
+        internal long LastId;
 
         internal DgnFile(string fileName) { FileName = fileName; }
         public string GetFileName() => FileName;
@@ -89,7 +91,7 @@ namespace Bentley.DgnPlatformNET
         {
             foreach (ElementBase e in Tree(element))
             {
-                e.ID64 = ++Host.LastId;
+                e.ID64 = ++file.LastId;
                 e.Model = this;
             }
             Store.Add(element);

@@ -41,6 +41,7 @@ namespace HostStandIn
     internal abstract class ElementBase : Element
     {
         public long ID64 { get; internal set; }
+        public ModelReference ModelReference => new AppImpl.ModelRef(Model);
         public bool IsGraphical { get; internal set; } = true;
         public bool IsLocked { get; internal set; }
         public int GraphicGroup { get; set; }

@@ -25,7 +25,6 @@ namespace HostStandIn
         internal static readonly Commands Commands = new Commands();
         internal static DgnModel ActiveModel;
         internal static Dictionary<string, CellImpl> CellLibrary;
-        internal static long LastId;
         internal static readonly List<Element> Selection = new List<Element>();
         internal static Matrix3d ViewRotation;
         private static Assembly addIn;

@@ -72,6 +72,7 @@ namespace Bentley.Interop.MicroStationDGN
         void AddElement(Element element);
         string Name { get; }
         string DefaultLogicalName { get; }
+        bool IsActive { get; }
         bool AnyElementsSelected { get; }
         ElementEnumerator GetSelectedElements();
     }
@@ -114,6 +115,7 @@ namespace Bentley.Interop.MicroStationDGN
     public interface Element
     {
         long ID64 { get; }
+        ModelReference ModelReference { get; }
         bool IsGraphical { get; }
         bool IsLocked { get; }
         int GraphicGroup { set; }

@@ -44,6 +44,7 @@ namespace PlaceBlockGroup.Tests
             new PayItemItemTypes().Attach(traffic);
             settings.userAssocAlignment = true;
 
+            // The traffic line has the id of the picked alignment in its reference.
             Pick(new SelectAlignment(), P(25, 100));
             Assert.Equal(Qualified, settings.userSelectedAlignment);
 
@@ -81,12 +82,20 @@ namespace PlaceBlockGroup.Tests
             Program.microstation.CommandState.StartLocate(new PlaceCellsAtCursor());
             Host.DataPoint(P(75, 0));
             Assert.Equal("CL-A", settings.userElementId);
+
+            // The reference's alignment has the id of CL-A in the active file.
+            Program.microstation.CommandState.StartLocate(new PlaceCellsAtCursor());
+            Host.DataPoint(P(25, 100));
+            Assert.Equal("CL-1", settings.userElementId);
         }
 
         [Fact]
         public void ElementsFoundNowhereOrOnlyInAMissingAttachmentHaltTheSelectionAndOtherElementsAreIgnored()
         {
-            Element lost = Host.Add(Host.Line(P(0, 0), P(1, 0)), Host.AttachReference("/data/gone.dgn", "Design", "Ref2", true));
+            DgnModel gone = Host.AttachReference("/data/gone.dgn", "Design", "Ref2", true);
+            // Ids are unique per file only: this takes the ids of roads.dgn, so lost's is in gone.dgn alone.
+            Host.Add(Host.ComplexString(Host.Line(P(0, 0), P(1, 0)), Host.Line(P(1, 0), P(2, 0))), gone);
+            Element lost = Host.Add(Host.Line(P(0, 0), P(1, 0)), gone);
             Host.AddAlignment("CL-2", lost);
             settings.userSelectedAlignment = "before";
             Point3d point = P(0, 0);
