@@ -216,11 +216,13 @@ namespace PlaceBlockGroup
 
             var center = arc.CenterPoint;
 
-            var end = arc.EndPoint;
+            // The middle of the arc is less than half a turn from its start, so its sense holds
+            // for sweeps over 180 degrees as well.
+            var middle = arc.PointAtDistance(arc.Length / 2);
             
-            // Z component of the 2D cross product of center-to-start and center-to-end; positive
-            // means a counterclockwise turn, e.g. start (1,0), end (0,1) about the origin gives 1.
-            if ((((start.X - center.X) * (end.Y - center.Y)) - ((start.Y - center.Y) * (end.X - center.X))) > 0)
+            // Z component of the 2D cross product of center-to-start and center-to-middle; positive
+            // means a counterclockwise turn, e.g. start (1,0), middle (0,1) about the origin gives 1.
+            if ((((start.X - center.X) * (middle.Y - center.Y)) - ((start.Y - center.Y) * (middle.X - center.X))) > 0)
             {
                 return false;
             }

@@ -37,14 +37,14 @@ namespace PlaceBlockGroup
 		}
 
 		/// <summary>
-		/// True only for a line or complex string with more than two vertices, so a two-point line
-		/// counts as a single segment.
+		/// True only for a line with more than two vertices, so a two-point line counts as a single
+		/// segment.
 		/// </summary>
 		private bool ismultisegmentline
 		{
 			get
 			{
-				if (locatedelement.IsLineElement() || locatedelement.IsComplexStringElement())
+				if (locatedelement.IsLineElement())
 				{
 					LineElement line = locatedelement.AsLineElement();
 					if (line.VerticesCount > 2) return true;
@@ -112,10 +112,12 @@ namespace PlaceBlockGroup
 		{
 			get
 			{
-				if (firstelement.IsLineElement() || firstelement.IsComplexStringElement())
+				if (firstelement.IsLineElement())
 				{
 					return firstelement.AsLineElement().StartPoint;
 				}
+
+				if (firstelement.IsComplexStringElement()) return firstelement.AsComplexStringElement().StartPoint;
 
 				if (firstelement.IsArcElement()) return firstelement.AsArcElement().StartPoint;
 
@@ -134,15 +136,19 @@ namespace PlaceBlockGroup
 			{
 				if (lastelement == null)
 				{
-					if (firstelement.IsLineElement() || firstelement.IsComplexStringElement()) return firstelement.AsLineElement().EndPoint;
+					if (firstelement.IsLineElement()) return firstelement.AsLineElement().EndPoint;
+
+					if (firstelement.IsComplexStringElement()) return firstelement.AsComplexStringElement().EndPoint;
 
 					if (firstelement.IsArcElement()) return firstelement.AsArcElement().EndPoint;
 				}
 
-                if (lastelement.IsLineElement() || lastelement.IsComplexStringElement())
+                if (lastelement.IsLineElement())
                 {
                     return lastelement.AsLineElement().EndPoint;
                 }
+
+                if (lastelement.IsComplexStringElement()) return lastelement.AsComplexStringElement().EndPoint;
 
                 if (lastelement.IsArcElement()) return lastelement.AsArcElement().EndPoint;
 
@@ -168,12 +174,12 @@ namespace PlaceBlockGroup
 		}
 
 		/// <summary>
-		/// Elements that are not lines or complex shapes return without setting Accepted, so locate
-		/// rejects them and locatedelement keeps its previous value.
+		/// Elements that are not lines, complex elements or complex strings are rejected, and
+		/// locatedelement keeps its previous value.
 		/// </summary>
 		public void LocateFilter(Element e, ref Point3d Point, ref bool Accepted)
 		{
-			if (!(e.IsLineElement() || e.IsComplexElement() || e.IsComplexStringElement())) return;
+			if (!(e.IsLineElement() || e.IsComplexElement() || e.IsComplexStringElement())) { Accepted = false; return; }
 			ElementInfoToGUI.ShowElementTypeInGUI(e);
 			ElementInfoToGUI.ShowPlacementRangeInGUI(e);
 
@@ -223,10 +229,14 @@ namespace PlaceBlockGroup
 		{
 			get
 			{
-				if (firstelement.IsLineElement() || firstelement.IsComplexStringElement())
+				if (firstelement.IsLineElement())
 				{
 					return firstelement.AsLineElement().StartPoint;
 				}
+                else if (firstelement.IsComplexStringElement())
+                {
+                    return firstelement.AsComplexStringElement().StartPoint;
+                }
                 else if (firstelement.IsArcElement())
                 {
                     return firstelement.AsArcElement().StartPoint;
@@ -239,18 +249,23 @@ namespace PlaceBlockGroup
 		}
 
 		/// <summary>
-		/// Reads the start point of the last element.
+		/// Reads the end point of the last element; with no separate last element, that of the
+		/// first.
 		/// </summary>
 		private Point3d endpoint
 		{
 			get
 			{
-				if (lastelement.IsLineElement() || lastelement.IsComplexStringElement())
+				if (lastelement == null) return lastpoint;
+
+				if (lastelement.IsLineElement())
 				{
-					return lastelement.AsLineElement().StartPoint;
+					return lastelement.AsLineElement().EndPoint;
 				}
 
-				if (lastelement.IsArcElement()) return lastelement.AsArcElement().StartPoint;
+				if (lastelement.IsComplexStringElement()) return lastelement.AsComplexStringElement().EndPoint;
+
+				if (lastelement.IsArcElement()) return lastelement.AsArcElement().EndPoint;
 				 
 				return cursorpoint;
 			}

@@ -71,7 +71,8 @@ namespace PlaceBlockGroup
 
 		public static Point3d GetTangentProjection(ArcElement arc, Point3d OffsetPoint, Point3d PointOnLine)
 		{
-			Point3d testpoint = PointOnLine;
+			// The vertical unit vector, which the radial vector is crossed with to give the tangent.
+			Point3d testpoint = Program.microstation.Point3dZero();
 			testpoint.Z += 1;
 
 			var xVector = Program.microstation.Point3dSubtract(ref PointOnLine, ref OffsetPoint);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Bentley.Interop.MicroStationDGN;
 using HostStandIn;
 using Xunit;
@@ -146,15 +147,59 @@ namespace PlaceBlockGroup.Tests
             Assert.Equal(degrees, Place(Line(), P(50, 0), P(50, cursorY)).Single().Angle * 180 / Math.PI, 6);
         }
 
-        [Fact]
-        public void RelativeAngleOnAnArcFollowsItsTangent()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(-1)]
+        public void RelativeAngleOnAnArcFollowsItsTangent(double elevation)
         {
             settings.userSpacingStyle = "Once";
             settings.userAngleType = "Relative";
             double d = Math.Sqrt(0.5);
-            ElementState cell = Place(Host.Arc(P(0, 0), 50, 0, Math.PI / 2), P(50 * d, 50 * d), P(60 * d, 60 * d)).Single();
+            Point3d center = P(0, 0), pick = P(50 * d, 50 * d), cursor = P(60 * d, 60 * d);
+            center.Z = pick.Z = cursor.Z = elevation;
+            ElementState cell = Place(Host.Arc(center, 50, 0, Math.PI / 2), pick, cursor).Single();
             Assert.Equal("38.9,38.9", Origins(new[] { cell }));
             Assert.Equal(135, cell.Angle * 180 / Math.PI, 6);
+        }
+
+        [Fact]
+        public void UpAndDownstreamCellsFollowTheSenseOfAnArcOfMoreThanAHalfTurn()
+        {
+            settings.userSpacingStyle = "Once";
+            settings.userEnableUpstreamCell = settings.userEnableDownstreamCell = true;
+            settings.userUpstreamCell = "SPEED";
+            settings.userDownstreamCell = "HOLED";
+            settings.userUpstreamSpacing = 10;
+            settings.userDownstreamSpacing = 20;
+            double d = Math.Sqrt(0.5);
+            List<ElementState> placed = Place(Host.Arc(P(0, 0), 50, 0, 1.5 * Math.PI), P(50 * d, 50 * d), P(60 * d, 60 * d));
+            Assert.Equal("ARROW 38.9,38.9 SPEED 27.6,41.7 HOLED 46.3,18.8", string.Join(" ", placed.Select(c => c.CellName + " " + Origins(new[] { c }))));
+        }
+
+        [Fact]
+        public void TheEndPointsCommandReadsTheEndsOfLinesLineStringsAndComplexStrings()
+        {
+            var paths = new Dictionary<string, Element>
+            {
+                ["0.0,0.0 100.0,0.0"] = Line(),
+                ["0.0,0.0 50.0,50.0"] = Host.Line(P(0, 0), P(50, 0), P(50, 50)),
+                ["-50.0,0.0 50.0,50.0"] = Host.ComplexString(Host.Line(P(-50, 0), P(0, 0)), Host.Arc(P(0, 50), 50, -Math.PI / 2, Math.PI / 2))
+            };
+            foreach (KeyValuePair<string, Element> path in paths)
+            {
+                Start();
+                Host.Add(path.Value);
+                var command = new PlaceCellsAtEndPoints();
+                Program.microstation.CommandState.StartLocate(command);
+                Host.DataPoint(P(0, 0));
+                Host.Motion(P(0, 10));
+                string End(string name)
+                {
+                    var point = (Point3d)typeof(PlaceCellsAtEndPoints).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(command);
+                    return Round(point.X) + "," + Round(point.Y);
+                }
+                Assert.Equal(path.Key, End("startpoint") + " " + End("endpoint"));
+            }
         }
 
         [Theory]
