@@ -82,24 +82,24 @@ namespace PlaceBlockGroup
         }
 
         /// <summary>
-        /// finds alignment given name. Expects name to have filename and model name if it has them
+        /// finds alignment given name. Expects name to have filename and model name if it has them.
+        /// The connection that holds the alignment found stays open, so the alignment can be used.
         /// </summary>
         public static Alignment FindAlignmentByName(string name)
         {
             foreach (var attachment in DesignModelUtility.GetFilteredDgnAttachmentsFromActiveDgnModel(DgnAttachmentFilter))
             {
-                using (var connection = new ConsensusConnection(attachment))
+                var connection = new ConsensusConnection(attachment);
+                foreach (var model in connection.GetAllGeometricModels())
                 {
-                    foreach (var model in connection.GetAllGeometricModels())
+                    foreach (var alignment in model.Alignments)
                     {
-                        foreach (var alignment in model.Alignments)
-                        {
-                            var alignmentName = name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name;
-                            if (name == alignmentName)
-                                return alignment;
-                        }
+                        var alignmentName = name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name;
+                        if (name == alignmentName)
+                            return alignment;
                     }
                 }
+                connection.Dispose();
             }
             return null;
         }

@@ -29,13 +29,13 @@ namespace PlaceBlockGroup
         public AppLogger(string logfilename, string organizationname)
         {
             if (string.IsNullOrEmpty(logfilename))
-                throw new ArgumentNullException("Parameter logFileName cannot be null or emtpy.", "logFileName");
+                throw new ArgumentNullException("logFileName", "Parameter logFileName cannot be null or emtpy.");
 
             if (!logfilename.Contains(@"\"))
                 throw new ArgumentException(@"Parameter logFileName must have a folder separator slash \ ");
 
             if (string.IsNullOrEmpty(organizationname))
-                throw new ArgumentNullException("Parameter organizationName cannot be null or emtpy.", "organizationName");
+                throw new ArgumentNullException("organizationName", "Parameter organizationName cannot be null or emtpy.");
 
             if (!organizationname.Contains(@"\"))
                 throw new ArgumentException(@"Parameter organizationName must have a folder separator slash \ ");

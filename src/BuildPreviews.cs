@@ -57,11 +57,10 @@ namespace PlaceBlockGroup
 				// Field data is filled in before drawing so the preview shows it.
 				cellElement = FieldSetters.InsertFieldData(cellElement, Field);
 
-				var metafile = GetMetafileFromCell(cellElement);
-
 				// A null metafile from a failed draw throws inside GetBmpImage and is logged here,
-				// returning null.
-				return GetBmpImage(metafile);
+				// returning null. The metafile frees its handle once the image is read.
+				using (var metafile = GetMetafileFromCell(cellElement))
+					return GetBmpImage(metafile);
 				
 			}
 			catch (Exception ex)

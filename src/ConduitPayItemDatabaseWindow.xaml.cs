@@ -89,6 +89,7 @@ namespace PlaceBlockGroup
 			// A missing registry key or value returns the empty path.
 			if (regKeyConnect == null){ return payitemdblocation;}
 			var orgPath = regKeyConnect.GetValue(@"PELTELIN_ORGANIZATION") as string;
+			regKeyConnect.Dispose();
 			
 			if (string.IsNullOrEmpty(orgPath)) { return payitemdblocation; }
 			
@@ -237,8 +238,8 @@ namespace PlaceBlockGroup
 			{
 				TreeViewItem s = new TreeViewItem();
 				s = (TreeViewItem)TreeViewPayItem.SelectedItem;
-				// With nothing selected, the dialog stays open.
-				if (s == null) { return; }
+				// With nothing or only a category selected, the dialog stays open.
+				if (s?.Tag == null) { return; }
 
 				SelectedPayItem = s.Header.ToString();
 				SelectedPayItem2 = (PayItem)s.Tag;

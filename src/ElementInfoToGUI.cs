@@ -98,16 +98,20 @@ namespace PlaceBlockGroup
         }
 
         /// <summary>
-        /// Expects at least one component; an empty list throws. A component that is neither line
-        /// nor arc yields the zero point.
+        /// Expects at least one component; an empty list throws. A component that is neither line,
+        /// complex string nor arc yields the zero point.
         /// </summary>
         public static Point3d GetStartPointFromComplexElement(List<Element> components)
         {                         
             Point3d SP = Program.microstation.Point3dZero();
 
-            if (components[0].IsLineElement() || components[0].IsComplexStringElement())
+            if (components[0].IsLineElement())
             {
                 SP = components[0].AsLineElement().StartPoint;
+            }
+            else if (components[0].IsComplexStringElement())
+            {
+                SP = components[0].AsComplexStringElement().StartPoint;
             }
             else if (components[0].IsArcElement())
             {
@@ -124,9 +128,13 @@ namespace PlaceBlockGroup
         {                          
             Point3d EP = Program.microstation.Point3dZero();
 
-            if (components[components.Count - 1].IsLineElement() || components[components.Count - 1].IsComplexStringElement())
+            if (components[components.Count - 1].IsLineElement())
             {
                 EP = components[components.Count - 1].AsLineElement().EndPoint;
+            }
+            else if (components[components.Count - 1].IsComplexStringElement())
+            {
+                EP = components[components.Count - 1].AsComplexStringElement().EndPoint;
             }
             else if (components[components.Count - 1].IsArcElement())
             {

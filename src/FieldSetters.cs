@@ -67,7 +67,8 @@ namespace PlaceBlockGroup
 		}
 
 		/// <summary>
-		/// True when the cell holds a closed hole shape whose area is no larger than complexShape.
+		/// True when the cell holds a closed hole shape that complexShape encloses and whose area is
+		/// no larger than complexShape.
 		/// </summary>
 		private static bool EnclosesShapeWithHole(CellElement cell, ComplexShapeElement complexShape)
 		{
@@ -80,9 +81,8 @@ namespace PlaceBlockGroup
 				//if closed complex shape
 				if (subElement.IsComplexShapeElement() && subElement.AsComplexShapeElement().IsClosedElement() && subElement.AsComplexShapeElement().IsHole)
 				{
-					CheckIfBigShapeEnclosesSmallShape(complexShape, subElement.AsComplexShapeElement());
-					// Only area decides the result returned here.
-					if (complexShape.Area() >= subElement.AsComplexShapeElement().Area()) { return true; }
+					if (CheckIfBigShapeEnclosesSmallShape(complexShape, subElement.AsComplexShapeElement())
+						&& complexShape.Area() >= subElement.AsComplexShapeElement().Area()) { return true; }
 				}
 			}
 			return false;

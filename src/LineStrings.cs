@@ -47,10 +47,10 @@ namespace PlaceBlockGroup
 
             // This is half the 2D cross product, the signed area of the triangle start-point-end,
             // and Z is ignored. Start (0,0), end (10,0) and point (5,0.001) give -0.005, which is
-            // outside the tolerance. The tolerance applies to area, so the allowed offset from the
-            // line shrinks as the segment gets longer.
+            // outside the tolerance. The tolerance grows with the segment's length, so the allowed
+            // offset from the line is the same on every segment.
             double linelength = 0.5 * (A - X) * (Y - D) - (0.5 * (X - C) * (B - Y));
-            if (Math.Abs(linelength) < 0.00001) return true;  // allow small variance from line
+            if (Math.Abs(linelength) < 0.00001 * line.Length) return true;  // allow small variance from line
             return false;
         }
 

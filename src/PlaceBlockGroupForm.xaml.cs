@@ -210,6 +210,7 @@ namespace PlaceBlockGroup {
                 Properties.Settings.Default.userUpstreamSpacing = pat.UpstreamSpacing;
                 Properties.Settings.Default.userUpstreamCellPlacement = pat.UpstreamPlacement;
                 Properties.Settings.Default.userUpstreamDisplayMember = pat.UpstreamBlock.BlockDisplayMember;
+                Properties.Settings.Default.userUpstreamLibrary = pat.UpstreamBlock.LibraryFilePath;
                 FillUpstreamCellCombo();
                 PopulateActiveUpStreamCellImage();
             } else {
@@ -224,6 +225,7 @@ namespace PlaceBlockGroup {
                 Properties.Settings.Default.userCenterCell = pattern.Name;
                 Properties.Settings.Default.userCenterDisplayMember = pat.CenterBlock.BlockDisplayMember;
                 Properties.Settings.Default.userCenterOffset = pat.CenterOffset;
+                Properties.Settings.Default.userCenterLibrary = pattern.LibraryFilePath;
                 FillCenterCellCombo();
                 PopulateActiveCenterCellImage();
             } else {
@@ -237,6 +239,7 @@ namespace PlaceBlockGroup {
                 Properties.Settings.Default.userDownstreamSpacing = pat.DownstreamSpacing;
                 Properties.Settings.Default.userDownstreamCellPlacement = pat.DownstreamPlacement;
                 Properties.Settings.Default.userDownstreamDisplayMember = pat.DownstreamBlock.BlockDisplayMember;
+                Properties.Settings.Default.userDownStreamLibrary = pat.DownstreamBlock.LibraryFilePath;
                 FillDownstreamCellCombo();
                 PopulateActiveDownStreamCellImage();
             } else {
@@ -333,24 +336,23 @@ namespace PlaceBlockGroup {
         #region "  CheckBox Events  "
         private void CheckBoxEnableUpstreamCell_Click(object sender, RoutedEventArgs e) {
             // The two-way IsChecked binding has already stored the new state when Click fires, so
-            // the setting matches the box.
+            // the setting matches the box. The lists are rebuilt either way, because an enabled end
+            // cell narrows the spacing styles and adds a justification entry.
+            UpdateSpacingStyle();
+            UpdateJustificationCellItems();
             if (!Properties.Settings.Default.userEnableUpstreamCell) {
                 UpstreamImage.Source = null;
             } else {
-                // Rebuilt because an enabled end cell narrows the spacing styles and adds a
-                // justification entry.
-                UpdateSpacingStyle();
-                UpdateJustificationCellItems();
                 PopulateActiveUpStreamCellImage();
             }
         }
 
         private void CheckBoxEnableDownstreamCell_Click(object sender, RoutedEventArgs e) {
+            UpdateSpacingStyle();
+            UpdateJustificationCellItems();
             if (!Properties.Settings.Default.userEnableDownstreamCell) {
                 DownstreamImage.Source = null;
             } else {
-                UpdateSpacingStyle();
-                UpdateJustificationCellItems();
                 PopulateActiveDownStreamCellImage();
             }
         }
@@ -536,6 +538,7 @@ namespace PlaceBlockGroup {
                 return;
             }
             string orgDatabase = regKey.GetValue("PELTELIN_ORGANIZATION") as string;
+            regKey.Dispose();
             if (string.IsNullOrEmpty(orgDatabase)) {
                 return;
             }
@@ -577,6 +580,7 @@ namespace PlaceBlockGroup {
                 return;
             }
             string orgDatabase = regKey.GetValue("PELTELIN_ORGANIZATION") as string;
+            regKey.Dispose();
             if (string.IsNullOrEmpty(orgDatabase)) {
                 return;
             }

@@ -283,10 +283,11 @@ namespace PlaceBlockGroup
         {
             try
             {
-                string selectedPIDName = string.Empty;
+                PayItem selectedPayItem = null;
                 TreeViewItem j = new TreeViewItem();
                 j = (TreeViewItem)this.TreeViewPayItem.SelectedItem;
-                if (j == null)
+                // A category node has no Tag, and is no block either.
+                if (j?.Tag == null)
                 {
                     Forms.MessageBox.Show("Nothing selected. Please select a block.", "No Block Selected", Forms.MessageBoxButtons.OK, Forms.MessageBoxIcon.Exclamation);
                     return;
@@ -295,12 +296,12 @@ namespace PlaceBlockGroup
                 //the Tag of a selected pay item is in the item itself; its siblings are collected from the parent TreeViewItem
                 if (j.Tag != null)
                 {
-                    // Only a leaf pay-item node carries a Tag; its block name is kept so the
-                    // matching entry can be picked out once the siblings are gathered.
-                    selectedPIDName = ((PayItem)j.Tag).attributes.Block;
+                    // Only a leaf pay-item node carries a Tag; its pay item is kept so the
+                    // matching entry can be picked out once the siblings are gathered, even
+                    // when a sibling has the same block name.
+                    selectedPayItem = (PayItem)j.Tag;
                     // Moves up to the parent so GetCells collects every pay item beside the
-                    // selected one. If a category node is selected, its Tag is null,
-                    // selectedPIDName stays empty and SelectedBlock is left unchanged.
+                    // selected one.
                     j = (TreeViewItem)ItemsControl.ItemsControlFromItemContainer(j);
                 }
 
@@ -312,7 +313,7 @@ namespace PlaceBlockGroup
                 //find the block in the register
                 foreach (Block b in blockcollection)
                 {
-                    if (selectedPIDName == b.Name)
+                    if (selectedPayItem == b.payitem)
                     {
                         selectedblock = b;
                     }
