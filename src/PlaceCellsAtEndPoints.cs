@@ -66,7 +66,7 @@ namespace PlaceBlockGroup
 			{
 				if (ismultisegmentline)
 				{
-					if (locatedelement.IsLineElement() || locatedelement.IsComplexStringElement())
+					if (locatedelement.IsLineElement())
 					{
 						Segment3d seg = locatedelement.AsLineElement().get_Segment(0);
 						return Program.microstation.CreateLineElement2(null, ref seg.StartPoint, ref seg.EndPoint);
@@ -82,8 +82,8 @@ namespace PlaceBlockGroup
 		}
 
 		/// <summary>
-		/// Returns null for a single segment or plain element, which is the signal lastpoint uses
-		/// to fall back to the first element's end.
+		/// Returns null for a single segment or plain element, which is the signal lastpoint and
+		/// endpoint use to fall back to the first element's end.
 		/// </summary>
 		private Element lastelement
 		{
@@ -91,7 +91,7 @@ namespace PlaceBlockGroup
 			{
 				if (ismultisegmentline)
 				{
-					if (locatedelement.IsLineElement() || locatedelement.IsComplexStringElement())
+					if (locatedelement.IsLineElement())
 					{
 						Segment3d seg = locatedelement.AsLineElement().get_Segment(locatedelement.AsLineElement().SegmentsCount - 1);
 						return Program.microstation.CreateLineElement2(null, ref seg.StartPoint, ref seg.EndPoint);
