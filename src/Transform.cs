@@ -72,11 +72,11 @@ namespace PlaceBlockGroup
 		public static Point3d GetTangentProjection(ArcElement arc, Point3d OffsetPoint, Point3d PointOnLine)
 		{
 			// The vertical unit vector, which the radial vector is crossed with to give the tangent.
-			Point3d testpoint = Program.microstation.Point3dZero();
-			testpoint.Z += 1;
+			Point3d zaxis = Program.microstation.Point3dZero();
+			zaxis.Z += 1;
 
 			var xVector = Program.microstation.Point3dSubtract(ref PointOnLine, ref OffsetPoint);
-			var yVector = Program.microstation.Point3dCrossProduct(ref xVector, ref testpoint);
+			var yVector = Program.microstation.Point3dCrossProduct(ref xVector, ref zaxis);
 			return Program.microstation.Point3dAddScaled(ref PointOnLine, ref yVector, 1);
 		}
 
@@ -98,7 +98,7 @@ namespace PlaceBlockGroup
 			{
 				double angle;
 				angle = System.Math.Atan2(ep.Y - sp.Y, ep.X - sp.X);
-				angle = -angle - 3.141592653589793;
+				angle = -angle - System.Math.PI;
 				// When the projected point sits at the end point, ep cannot give a direction, so
 				// the cross product uses sp instead.
 				if (Program.microstation.Point3dEqualTolerance(ref ep, ref PointOnLine, .0001))
@@ -107,7 +107,7 @@ namespace PlaceBlockGroup
 					double crossprod = GetCrossProductFromPoints(OffsetPoint, sp, PointOnLine);
 					if (crossprod < .00001)
 					{
-						angle += 3.141592653589793;
+						angle += System.Math.PI;
 					}
 				}
 				else
@@ -115,7 +115,7 @@ namespace PlaceBlockGroup
 					double crossprod = GetCrossProductFromPoints(ep, OffsetPoint, PointOnLine);
 					if (crossprod < .00001)
 					{
-						angle += 3.141592653589793;
+						angle += System.Math.PI;
 					}
 				}
 				return -1 * angle;
@@ -137,7 +137,7 @@ namespace PlaceBlockGroup
 			{
 				double angle;
 				angle = System.Math.Atan2(ep.Y - sp.Y, ep.X - sp.X);
-				angle = -angle - 3.141592653589793;
+				angle = -angle - System.Math.PI;
 				return -1 * angle;
 			}
 			catch (System.Exception ef)
