@@ -69,9 +69,9 @@ namespace PlaceBlockGroup
             var lineElm = CreateElement();
             if(lineElm != null)
             {
-                ConduitPayItemItemTypes conduito = new ConduitPayItemItemTypes();
+                ConduitPayItemItemTypes conduitItem = new ConduitPayItemItemTypes();
                 lineElm.AddToModel();
-                conduito.Attach(lineElm);
+                conduitItem.Attach(lineElm);
             }
             
             // Reinitialises the tool so the next data point starts a new line.

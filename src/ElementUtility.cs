@@ -407,11 +407,11 @@ namespace PlaceBlockGroup
         {
             int side;
 
-            var ProjectedPoint = GetClosestElementToPoint(element, point);
+            var closestElement = GetClosestElementToPoint(element, point);
 
-            if (ProjectedPoint.IsLineElement())
+            if (closestElement.IsLineElement())
             {
-                var line = ProjectedPoint.AsLineElement();
+                var line = closestElement.AsLineElement();
 
                 var LinePoint = line.ProjectPointOnPerpendicular(point, Program.microstation.Matrix3dIdentity());
 
@@ -421,9 +421,9 @@ namespace PlaceBlockGroup
 
                 side = Program.microstation.Point3dCrossProductXY(diffVect, LineVect) < 0 ? -1 : 1;
             }
-            else if (ProjectedPoint.IsArcElement())
+            else if (closestElement.IsArcElement())
             {
-                var arc = ProjectedPoint.AsArcElement();
+                var arc = closestElement.AsArcElement();
 
                 var arcpoint = arc.ProjectPointOnPerpendicular(point, Program.microstation.Matrix3dIdentity());
 

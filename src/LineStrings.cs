@@ -49,8 +49,8 @@ namespace PlaceBlockGroup
             // and Z is ignored. Start (0,0), end (10,0) and point (5,0.001) give -0.005, which is
             // outside the tolerance. The tolerance grows with the segment's length, so the allowed
             // offset from the line is the same on every segment.
-            double linelength = 0.5 * (A - X) * (Y - D) - (0.5 * (X - C) * (B - Y));
-            if (Math.Abs(linelength) < 0.00001 * line.Length) return true;  // allow small variance from line
+            double signedarea = 0.5 * (A - X) * (Y - D) - (0.5 * (X - C) * (B - Y));
+            if (Math.Abs(signedarea) < 0.00001 * line.Length) return true;  // allow small variance from line
             return false;
         }
 

@@ -136,10 +136,10 @@ namespace PlaceBlockGroup {
         /// Replaces any render transform on the image with a zero-degree rotation.
         /// </summary>
         private void RotateImageForC3D(Image imageControl) {
-            RotateTransform skew = new RotateTransform();
-            skew.Angle = 0;
+            RotateTransform rotation = new RotateTransform();
+            rotation.Angle = 0;
             TransformGroup tGroup = new TransformGroup();
-            tGroup.Children.Add(skew);
+            tGroup.Children.Add(rotation);
             imageControl.RenderTransform = tGroup;
         }
 
@@ -865,14 +865,14 @@ namespace PlaceBlockGroup {
             // Here the center settings are saved before the category lookup, unlike the upstream
             // and downstream handlers.
             Properties.Settings.Default.Save();
-            Category upcat = FindCategoryFromBlockMemberDisplay(
+            Category centercat = FindCategoryFromBlockMemberDisplay(
                 Properties.Settings.Default.userCenterDisplayMember,
                 Properties.Settings.Default.userCenterCell);
-            if (upcat == null) {
+            if (centercat == null) {
                 return;
             }
             PayItemUtility.CenterPayItem = FindPayItemFromCellNameAndCategory(
-                upcat,
+                centercat,
                 Properties.Settings.Default.userCenterCell,
                 Properties.Settings.Default.userCenterDisplayMember);
 
@@ -1198,13 +1198,13 @@ namespace PlaceBlockGroup {
                     Active.InfoMessage("Processing selection...");
                     ElementEnumerator elemenum = Program.microstation.ActiveModelReference.GetSelectedElements();
                     while (elemenum.MoveNext()) {
-                        Element e1 = elemenum.Current;
+                        Element element = elemenum.Current;
                         // Locked and non-graphical elements are skipped and not counted.
-                        if (e1.IsGraphical && !e1.IsLocked) {
+                        if (element.IsGraphical && !element.IsLocked) {
                             PayItemItemTypes pi = new PayItemItemTypes();
                             // Only elements for which AttachAlignment returns true count toward
                             // the message.
-                            if (pi.AttachAlignment(e1)) {
+                            if (pi.AttachAlignment(element)) {
                                 counter++;
                             }
                         }

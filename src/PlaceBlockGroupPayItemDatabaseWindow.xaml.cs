@@ -265,15 +265,15 @@ namespace PlaceBlockGroup
                     continue;
                 }
 
-                PayItem d = (PayItem)subnode.Tag;
+                PayItem payItem = (PayItem)subnode.Tag;
                 //How to add blocks
                 Block addBlock = new Block();
-                addBlock.payitem = d;
-                addBlock.Name = d.attributes.Block;
-                addBlock.LibraryFilePath = GetCellLibraryPath(d);
-                addBlock.Description = d.attributes.Description;
-                addBlock.Id = d.attributes.Id;
-                addBlock.Level = d.attributes.Layer;
+                addBlock.payitem = payItem;
+                addBlock.Name = payItem.attributes.Block;
+                addBlock.LibraryFilePath = GetCellLibraryPath(payItem);
+                addBlock.Description = payItem.attributes.Description;
+                addBlock.Id = payItem.attributes.Id;
+                addBlock.Level = payItem.attributes.Layer;
 
                 blockcollection.Add(addBlock);
             }

@@ -26,22 +26,22 @@ namespace PlaceBlockGroup
         {
             get
             {
-                double ray = 0;
+                double positionSpacing = 0;
                 // Positions other than upstream, downstream and center get no shift.
                 if (Position == CellPosition.Upstream)
                 {
-                    ray = UpstreamSpacing;
+                    positionSpacing = UpstreamSpacing;
                 }
                 else if (Position == CellPosition.Downstream)
                 {
-                    ray = DownstreamSpacing;
+                    positionSpacing = DownstreamSpacing;
                 }
                 else if (Position == CellPosition.Center)
                 {
-                    ray = 0;
+                    positionSpacing = 0;
                 }
 
-                return ray;
+                return positionSpacing;
             }
         }
 
@@ -390,16 +390,16 @@ namespace PlaceBlockGroup
             {
                 ArcElement closestArc = closestElement.AsArcElement();
 
-                Point3d arcMouseVector =
+                Point3d radiusVector =
                     Program.microstation.Point3dSubtract(PointOnLine, closestArc.CenterPoint);
 
                 // For an arc the radius vector is turned a quarter turn to get the travel
                 // direction at the picked point, and the side is tested against that.
-                double distance = ArcIsClockWise(closestArc) ?
+                double angle = ArcIsClockWise(closestArc) ?
                     Math.PI / 2 : -(Math.PI / 2);
 
                 Point3d supportVector =
-                    Program.microstation.Point3dRotateXY(ref arcMouseVector, distance);
+                    Program.microstation.Point3dRotateXY(ref radiusVector, angle);
 
                 Point3d normalVector =
                     Program.microstation.Point3dSubtract(PointOnLine, CursorPoint);

@@ -30,19 +30,19 @@ namespace PlaceBlockGroup
                 var eid = new ElementId(ref id64);
                 // IDs are only unique within one model, so the active model is searched only for
                 // an element picked in it; any other is looked up in the attachments.
-                var xx = element.ModelReference.IsActive ? Program.ActiveDgnModel.FindElementById(eid) : null;
-                if (xx == null)
+                var target = element.ModelReference.IsActive ? Program.ActiveDgnModel.FindElementById(eid) : null;
+                if (target == null)
                 {
                     foreach (var attachment in
                         DesignModelUtility.GetFilteredDgnAttachmentsFromActiveDgnModel(DgnAttachmentFilter))
                     {
-                        xx = attachment.GetDgnModel().FindElementById(eid);
+                        target = attachment.GetDgnModel().FindElementById(eid);
                         // The first attachment that holds the ID wins. IDs are only unique within
                         // one model, so an element in another attachment with the same ID may be
                         // found.
-                        if (xx != null) break;
+                        if (target != null) break;
                     }
-                    if (xx == null)
+                    if (target == null)
                     {
                         var message = "Unable to locate the alignment. Halting Place Panel command.";
                         Program.Log(message);
@@ -55,9 +55,9 @@ namespace PlaceBlockGroup
 
                 // A picked child element is resolved through its parent, so picking one part of a
                 // complex alignment gives the whole alignment.
-                var alignment = xx.ParentElement == null ? 
-                    Alignment.CreateFromElement(activeConsensusConnection, xx) : 
-                    Alignment.CreateFromElement(activeConsensusConnection, xx.ParentElement);
+                var alignment = target.ParentElement == null ? 
+                    Alignment.CreateFromElement(activeConsensusConnection, target) : 
+                    Alignment.CreateFromElement(activeConsensusConnection, target.ParentElement);
 
 
 
