@@ -98,7 +98,7 @@ namespace PlaceBlockGroup
 					Program.Settings.SaveSettings();
 					Program.Settings.LoadSettings();
 
-					UpdatPayItemDropdown(conduit);
+					UpdatePayItemDropdown(conduit);
 				}
 			}
 			catch (System.Exception ex)
@@ -107,7 +107,7 @@ namespace PlaceBlockGroup
 			}
 		}
 
-		private void UpdatPayItemDropdown(Conduits selectedPM)
+		private void UpdatePayItemDropdown(Conduits selectedPM)
 		{
 			ComboboxConduit.Items.Clear();
 			foreach (Conduits pm in Program.Settings.ConduitPayItemHistory)

@@ -226,7 +226,7 @@ namespace PlaceBlockGroup
                     {
                         Program.Log(resultantMessage);
 
-                        using (var tmplibrary = ItemTypeHelpers.GetItemTypeLibarayByName(LibraryName))
+                        using (var tmplibrary = ItemTypeHelpers.GetItemTypeLibraryByName(LibraryName))
                         {
                             if (tmplibrary != null)
                                 CreatePayItemProperties(tmplibrary);

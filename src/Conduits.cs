@@ -32,7 +32,7 @@ namespace PlaceBlockGroup
         /// Get the named stripe or skip length from the pay item's adhoc attributes.
         /// </summary>
         /// <param name="payitem"></param>
-        private double GatLengthFromAdhocs(string name, PayItem payitem)
+        private double GetLengthFromAdhocs(string name, PayItem payitem)
         {
             // A null or empty adhoc list gives 0, the same as "not set".
             if (payitem.attributes.adhoc == null) return 0;
@@ -75,8 +75,8 @@ namespace PlaceBlockGroup
             if (payitem.attributes.Description.ToLower().Contains("solid")) return;
 
             //1st is the value length and 2nd is the skip length.
-            StripeLength = GatLengthFromAdhocs("stripe", payitem);
-            SkipLength = GatLengthFromAdhocs("skip", payitem);
+            StripeLength = GetLengthFromAdhocs("stripe", payitem);
+            SkipLength = GetLengthFromAdhocs("skip", payitem);
             // The description is read only when both adhoc lengths are effectively zero.
             if (StripeLength < 0.00001 && SkipLength < 0.00001)
             {

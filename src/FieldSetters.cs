@@ -13,7 +13,7 @@ namespace PlaceBlockGroup
 		/// only its start point, so curved edges become straight chords. The shape needs at least
 		/// one line or arc segment, otherwise reading v[0] throws.
 		/// </summary>
-		private static Point3d[] GetVerticesFromComplextShape(ComplexShapeElement complexShape)
+		private static Point3d[] GetVerticesFromComplexShape(ComplexShapeElement complexShape)
 		{
 			List<Point3d> v = new List<Point3d>();
 			var subElements = complexShape.GetSubElements();
@@ -45,8 +45,8 @@ namespace PlaceBlockGroup
 		{
 			try
 			{
-				var smallComplexShapeVertices = GetVerticesFromComplextShape(smallComplexShape);
-				var bigComplexShapeVertices = GetVerticesFromComplextShape(bigComplexShape);
+				var smallComplexShapeVertices = GetVerticesFromComplexShape(smallComplexShape);
+				var bigComplexShapeVertices = GetVerticesFromComplexShape(bigComplexShape);
 				for (int i = 0; i < smallComplexShapeVertices.Count(); i++)
 				{
 					// A negative result is taken as outside, and one such vertex fails the whole

@@ -26,7 +26,7 @@ namespace PlaceBlockGroup
             return true;
         }
 
-        public static ItemTypeLibrary GetItemTypeLibarayByName(string name)
+        public static ItemTypeLibrary GetItemTypeLibraryByName(string name)
         {
             return ItemTypeLibrary.FindByName(name, Program.ActiveDgnFile);
         }

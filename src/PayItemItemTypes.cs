@@ -150,7 +150,7 @@ namespace PlaceBlockGroup
                     if (ItemTypeHelpers.CreateNewLibrary(LibraryName, out message))
                     {
                         Program.Log(message);
-                        using (ItemTypeLibrary newLibrary = ItemTypeHelpers.GetItemTypeLibarayByName(LibraryName))
+                        using (ItemTypeLibrary newLibrary = ItemTypeHelpers.GetItemTypeLibraryByName(LibraryName))
                         {
                             if (newLibrary != null)//successful creation
                             {

@@ -746,7 +746,7 @@ namespace PlaceBlockGroup {
                 Properties.Settings.Default.userUpstreamCell,
                 Properties.Settings.Default.userUpstreamDisplayMember);
             foreach (var pi in cat.PayItems) {
-                upstreamBlockCollection.Add(BuidPIBlock(pi));
+                upstreamBlockCollection.Add(BuildPIBlock(pi));
             }
         }
         private void FillCenterCellCombo() {
@@ -768,7 +768,7 @@ namespace PlaceBlockGroup {
                 Properties.Settings.Default.userCenterCell,
                 Properties.Settings.Default.userCenterDisplayMember);
             foreach (var pi in cat.PayItems) {
-                centerBlockCollection.Add(BuidPIBlock(pi));
+                centerBlockCollection.Add(BuildPIBlock(pi));
             }
         }
         private void FillDownstreamCellCombo() {
@@ -790,10 +790,10 @@ namespace PlaceBlockGroup {
                 Properties.Settings.Default.userDownstreamCell,
                 Properties.Settings.Default.userDownstreamDisplayMember);
             foreach (var pi in cat.PayItems) {
-                downstreamBlockCollection.Add(BuidPIBlock(pi));
+                downstreamBlockCollection.Add(BuildPIBlock(pi));
             }
         }
-        private Block BuidPIBlock(PayItem pi) {
+        private Block BuildPIBlock(PayItem pi) {
             return new Block() {
                 payitem = pi,
                 Name = pi.attributes.Block,

@@ -625,7 +625,7 @@ namespace PlaceBlockGroup
             DrawDistributedAlongElement(cellgen);
         }
 
-        private Point3d CorrectForJustificaton(Element element, Point3d point)
+        private Point3d CorrectForJustification(Element element, Point3d point)
         {
             Point3d retpoint = point;
 
@@ -686,7 +686,7 @@ namespace PlaceBlockGroup
             }
 
             //apply justification shifts when drawing along a line element. Only for this function
-            CursorPoint = CorrectForJustificaton(SelectedElement, CursorPoint);
+            CursorPoint = CorrectForJustification(SelectedElement, CursorPoint);
 
             PointOnLine = pointprojection(SelectedElement, CursorPoint);
 

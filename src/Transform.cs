@@ -154,18 +154,18 @@ namespace PlaceBlockGroup
 		public static Point3d pointprojection(Element element, Point3d Point)
 		{
 			Point3d point = Point;
-			var identitiymat = Program.microstation.Matrix3dIdentity();
+			var identitymatrix = Program.microstation.Matrix3dIdentity();
 			if (element.IsLineElement())
 			{
-				point = element.AsLineElement().ProjectPointOnPerpendicular(ref Point, ref identitiymat);
+				point = element.AsLineElement().ProjectPointOnPerpendicular(ref Point, ref identitymatrix);
             }
             else if (element.IsComplexStringElement())
             {
-                point = element.AsComplexStringElement().ProjectPointOnPerpendicular(ref Point, ref identitiymat);
+                point = element.AsComplexStringElement().ProjectPointOnPerpendicular(ref Point, ref identitymatrix);
 			}
             else if (element.IsArcElement())
 			{
-				point = element.AsArcElement().ProjectPointOnPerpendicular(ref Point, ref identitiymat);
+				point = element.AsArcElement().ProjectPointOnPerpendicular(ref Point, ref identitymatrix);
 			}
 
 			return point;
