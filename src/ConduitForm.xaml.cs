@@ -89,7 +89,7 @@ namespace PlaceBlockGroup
 
 				if (pidwindow.DialogResult == true)
 				{
-					Conduits conduit = new Conduits(pidwindow.SelectedPayItem2);
+					Conduits conduit = new Conduits(pidwindow.SelectedPayItem);
 
 					AddConduitsHistory(HistoryType.conduits, conduit);
 

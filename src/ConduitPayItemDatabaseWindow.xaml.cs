@@ -18,11 +18,11 @@ namespace PlaceBlockGroup
 		private string FilterString = string.Empty;
 		private bool DontShow { get; }
 		/// <summary>
-		/// Holds the header text in the form "Id - Description - Layer". SelectedPayItem2 holds the
+		/// Holds the header text in the form "Id - Description - Layer". SelectedPayItem holds the
 		/// PayItem from the node's Tag. Both are set only by OK.
 		/// </summary>
-		public string SelectedPayItem { get; set; }
-		public PayItem SelectedPayItem2 { get; set; }
+		public string SelectedPayItemHeader { get; set; }
+		public PayItem SelectedPayItem { get; set; }
 		
 		
 		public ConduitPayItemDatabaseWindow()
@@ -241,8 +241,8 @@ namespace PlaceBlockGroup
 				// With nothing or only a category selected, the dialog stays open.
 				if (s?.Tag == null) { return; }
 
-				SelectedPayItem = s.Header.ToString();
-				SelectedPayItem2 = (PayItem)s.Tag;
+				SelectedPayItemHeader = s.Header.ToString();
+				SelectedPayItem = (PayItem)s.Tag;
 				DialogResult = true;
 				Close();
 			}
