@@ -236,8 +236,7 @@ namespace PlaceBlockGroup
 		{
 			try
 			{
-				TreeViewItem s = new TreeViewItem();
-				s = (TreeViewItem)TreeViewPayItem.SelectedItem;
+				TreeViewItem s = (TreeViewItem)TreeViewPayItem.SelectedItem;
 				// With nothing or only a category selected, the dialog stays open.
 				if (s?.Tag == null) { return; }
 

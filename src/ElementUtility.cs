@@ -231,13 +231,7 @@ namespace PlaceBlockGroup
 
         public static bool PointsAreClockWise(Point3d startPoint, Point3d centerPoint, Point3d endPoint)
         {
-            var start = startPoint;
-
-            var center = centerPoint;
-
-            var end = endPoint;
-
-            if ((((start.X - center.X) * (end.Y - center.Y)) - ((start.Y - center.Y) * (end.X - center.X))) > 0)
+            if ((((startPoint.X - centerPoint.X) * (endPoint.Y - centerPoint.Y)) - ((startPoint.Y - centerPoint.Y) * (endPoint.X - centerPoint.X))) > 0)
             {
                 return false;
             }

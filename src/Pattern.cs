@@ -33,7 +33,6 @@ namespace PlaceBlockGroup
         /// </summary>
         public bool Save()
         {
-            bool saved = false;
             try
             {
                 SaveFileDialog fileDialog = new SaveFileDialog();
@@ -54,7 +53,7 @@ namespace PlaceBlockGroup
             {
                 Program.LogEx(e);
             }
-            return saved;
+            return false;
         }
 
         /// <summary>

@@ -804,12 +804,7 @@ namespace PlaceBlockGroup {
             };
         }
         private BitmapImage PreviewCell(string library, string cell, string field) {
-            BuildPreviews B = new BuildPreviews(library, cell, field);
-            BitmapImage bitmapImage = B.BuildPreview();
-            if (bitmapImage != null) {
-                return bitmapImage;
-            }
-            return null;
+            return new BuildPreviews(library, cell, field).BuildPreview();
         }
 
         /// <summary>

@@ -284,8 +284,7 @@ namespace PlaceBlockGroup
             try
             {
                 PayItem selectedPayItem = null;
-                TreeViewItem j = new TreeViewItem();
-                j = (TreeViewItem)this.TreeViewPayItem.SelectedItem;
+                TreeViewItem j = (TreeViewItem)this.TreeViewPayItem.SelectedItem;
                 // A category node has no Tag, and is no block either.
                 if (j?.Tag == null)
                 {

@@ -138,10 +138,9 @@ namespace PlaceBlockGroup
         private void BuildCenterCell(ref Point3d Point)
         {
 
-            Point3d OffsetPoint = Point;
             // Downstream spacing is negated so it runs opposite to the upstream spacing along the
             // element.
-            PositionAndDrawCell DrawCell = new PositionAndDrawCell(OffsetPoint, locatedelement, CellJustification.CellPosition.Center, Properties.Settings.Default.userCenterOffset, Properties.Settings.Default.userUpstreamSpacing, Properties.Settings.Default.userDownstreamSpacing * -1);
+            PositionAndDrawCell DrawCell = new PositionAndDrawCell(Point, locatedelement, CellJustification.CellPosition.Center, Properties.Settings.Default.userCenterOffset, Properties.Settings.Default.userUpstreamSpacing, Properties.Settings.Default.userDownstreamSpacing * -1);
 
             // CellName must be set before the draw call below, because the cell generator reads it
             // from ebuilders.
@@ -187,9 +186,8 @@ namespace PlaceBlockGroup
 
             // For example, a spacing of 10 and a side of -1 give -10.
             distanceUpstreamCell = closestSide * distanceUpstreamCell;
-            Point3d OffsetPoint = Point;
 
-            PositionAndDrawCell DrawCell = new PositionAndDrawCell(OffsetPoint,
+            PositionAndDrawCell DrawCell = new PositionAndDrawCell(Point,
                                                                    locatedelement,
                                                                    CellJustification.CellPosition.Upstream,
                                                                    Properties.Settings.Default.userUpstreamOffset,
@@ -236,8 +234,7 @@ namespace PlaceBlockGroup
             double distanceDownstreamCell = Properties.Settings.Default.userDownstreamSpacing * -1;
 
             distanceDownstreamCell = closestSide * distanceDownstreamCell;
-            Point3d OffsetPoint = Point;
-            PositionAndDrawCell DrawCell = new PositionAndDrawCell(OffsetPoint,
+            PositionAndDrawCell DrawCell = new PositionAndDrawCell(Point,
                                                                    locatedelement,
                                                                    CellJustification.CellPosition.Downstream,
                                                                    Properties.Settings.Default.userDownstreamOffset,
